@@ -515,7 +515,7 @@ namespace GrabbinPills
                     high -= 0.001;
                 }
             }
-            else
+            else if (!sett)
             {
                 high = 1d;
             }
