@@ -134,6 +134,7 @@ namespace GTA
         internal void Give(Weapon w, int ammo)
         {
             int[] held;
+            if (w == Weapon.Unarmed) return;
             if (!Held.TryGetValue(w, out held))
                 Held[w] = held = new int[2];
             held[0] = Math.Min(WeaponTable.Max(w), held[0] + ammo);
