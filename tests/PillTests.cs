@@ -48,11 +48,7 @@ namespace PickupTests
         [Fact]
         public void PastTwentyBottlesTheOldestGoes()
         {
-            var commands = Enumerable.Range(0, 23).Select(i => "ped COP Unarmed 0 " + (10 + 2 * i) + " 0").ToList();
-            commands.Add("wait 20");
-            commands.AddRange(Enumerable.Range(1, 23).SelectMany(i => new[] { "kill " + i, "wait 10" }));
-            commands.AddRange(new[] { "wait 100", "state" });
-            string output = Play.Run(EveryRollDrops, commands.ToArray());
+            string output = Play.Run(EveryRollDrops, Play.KilledInARow("COP Unarmed 0", 23));
             Assert.Equal(22, Regex.Matches(output, "AMB_PILL_BOT").Count);
             Assert.DoesNotContain("AMB_PILL_BOT at (10, 0, 0)", output);
             Assert.Contains("AMB_PILL_BOT at (54, 0, 0)", output);

@@ -27,6 +27,16 @@ namespace PickupTests
             return dir;
         }
 
+        /// <summary>Count peds ("TYPE WEAPON AMMO") in a row from x = 10, 2 apart, killed one a tick.</summary>
+        public static string[] KilledInARow(string ped, int count)
+        {
+            var commands = Enumerable.Range(0, count).Select(i => "ped " + ped + " " + (10 + 2 * i) + " 0").ToList();
+            commands.Add("wait 20");
+            commands.AddRange(Enumerable.Range(1, count).SelectMany(i => new[] { "kill " + i, "wait 10" }));
+            commands.AddRange(new[] { "wait 100", "state" });
+            return commands.ToArray();
+        }
+
         /// <summary>Feeds the commands to the host's standard input and returns what it printed.</summary>
         public static string Run(string[] ini, params string[] commands)
         {

@@ -124,18 +124,14 @@ namespace PickupTests
         [Fact]
         public void PastTwentyDeathPickupsTheOldestGoes()
         {
-            var commands = Enumerable.Range(0, 22).Select(i => "ped DRIVER SMG_Uzi 30 " + (10 + 2 * i) + " 0").ToList();
-            commands.Add("wait 20");
-            commands.AddRange(Enumerable.Range(1, 22).SelectMany(i => new[] { "kill " + i, "wait 10" }));
-            commands.AddRange(new[] { "wait 100", "state" });
-            string output = Play.Run(Defaults, commands.ToArray());
+            string output = Play.Run(Defaults, Play.KilledInARow("DRIVER SMG_Uzi 30", 22));
             Assert.Equal(21, Regex.Matches(output, "W_UZI").Count);
             Assert.DoesNotContain("object 1 ", output);
             Assert.Contains("object 22 W_UZI at (52, 0, 0) visible", output);
         }
 
         [Fact]
-        public void ADroppedWeaponIsReleasedOnlyWhenThePlayerWentAwayOnePointThreeAway()
+        public void ADroppedWeaponIsReleasedOnlyOnceThePlayerWentOnePointThreeAway()
         {
             string output = Play.Run(Defaults, "give Rifle_AK47 60", "wait 20", "press Z", "wait 50", "move 1.25 0", "wait 20",
                 "move 0 0", "wait 50", "state", "move 1.35 0", "wait 20", "move 0 0", "wait 50", "state");
