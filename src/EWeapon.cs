@@ -160,8 +160,7 @@ namespace GrabbinPills
         }
 
         /// <summary>
-        /// Removes the object and turns off the glow. The tick handler stops acting once the object
-        /// no longer exists.
+        /// Removes the object, turns off the glow and stops the timer.
         /// </summary>
         public void Delete()
         {
@@ -171,6 +170,7 @@ namespace GrabbinPills
                 obj.Delete();     
             }
             light.Disable();
+            timer.Stop();
         }
 
         private void timer_Tick(object sender, EventArgs e)
@@ -349,11 +349,12 @@ namespace GrabbinPills
                 {
                     currenttokeep = Weapon.SMG_MP5;
                 }
-                // A different shared-ammo weapon can be swapped in on Action. The top-up below
-                // still runs on the same tick.
+                // A different shared-ammo weapon can be swapped in on Action. The swap takes the
+                // pickup, so the top-up below is skipped.
                 if (currenttokeep != wpn && Game.isGameKeyPressed(GameKey.Action) && AcceptInput == true)
                 {
                     SwapBlue(tempww);
+                    return;
                 }
 
                 Pointer ccurrentpool = new Pointer(typeof(int));
@@ -446,6 +447,7 @@ namespace GrabbinPills
                 if (currenttokeep != wpn && Game.isGameKeyPressed(GameKey.Action) && AcceptInput == true)
                 {
                     SwapRed(tempww);
+                    return;
                 }
 
                 Pointer ccurrentpool = new Pointer(typeof(int));

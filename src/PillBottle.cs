@@ -206,7 +206,7 @@ namespace GrabbinPills
                 obj2.Detach();
                 obj2.Delete();
             }
-
+            timer.Stop();
         }
     }
 }

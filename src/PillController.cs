@@ -376,6 +376,11 @@ namespace GrabbinPills
                         this.DeletePeds.Add(ped2);
                     }
                 }
+                else
+                {
+                    // A ped that has left the world, on foot or in a vehicle, is untracked too.
+                    this.DeletePeds.Add(ped2);
+                }
             }
             // Removal runs only after the enumeration above has finished.
             foreach (MyPed ped3 in this.DeletePeds)
@@ -386,6 +391,7 @@ namespace GrabbinPills
                 }
             }
             this.DeletePeds.Clear();
+            this.CheckedCops.RemoveAll(p => !Exists(p));
             foreach (Ped ped in World.GetAllPeds())
             {
                 if (ped.Exists())

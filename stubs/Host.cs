@@ -75,9 +75,12 @@ namespace GTA
             }
         }
 
-        internal static void Schedule(int interval, Action fire)
+        /// <summary>Fires every interval ms from now; the returned action cancels it.</summary>
+        internal static Action Schedule(int interval, Action fire)
         {
-            clocks.Add(new Clock { Due = now + interval, Interval = Math.Max(1, interval), Fire = fire });
+            var clock = new Clock { Due = now + interval, Interval = Math.Max(1, interval), Fire = fire };
+            clocks.Add(clock);
+            return () => clocks.Remove(clock);
         }
 
         /// <summary>Runs the game for ms real milliseconds, firing each tick and timer when it is due.</summary>

@@ -102,10 +102,14 @@ namespace GTA
     /// <summary>Ticks every Interval ms of the host's run from its start.</summary>
     public class Timer
     {
+        private readonly Action cancel;
+
         public Timer(int interval, bool start)
         {
-            if (start) Host.Schedule(interval, () => { if (Tick != null) Tick(this, EventArgs.Empty); });
+            if (start) cancel = Host.Schedule(interval, () => { if (Tick != null) Tick(this, EventArgs.Empty); });
         }
+
+        public void Stop() { if (cancel != null) cancel(); }
 
         public event EventHandler Tick;
     }
