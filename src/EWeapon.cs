@@ -50,17 +50,17 @@ namespace GrabbinPills
         /// <summary>
         /// Owner list that swapped-out weapons are added to, under its own lock.
         /// </summary>
-        private PillController Daddy;
+        private PillController Owner;
 
         /// <summary>
         /// EnablePickup false means the player must first walk 1.3 units away before it can be
         /// claimed, so a weapon the player just dropped is not grabbed back at once.
         /// </summary>
-        public EWeapon(GTA.Ped dped, Weapon wpn, GTA.Ped playerped, int ammo, int tickInterval, Room room, Boolean EnablePickup, PillController sender)
+        public EWeapon(GTA.Ped dped, Weapon wpn, GTA.Ped playerped, int ammo, int tickInterval, Room room, Boolean EnablePickup, PillController owner)
         {
             this.wpn = wpn;
             this.EnablePickup = EnablePickup;
-            Daddy = sender;
+            Owner = owner;
             creationTime = DateTime.Now.Ticks;
             // 12,000,000,000 ticks is 20 minutes, past the 10-minute lifetime. zeroedTime being
             // beyond creationTime + 10 minutes therefore means "ammo not yet seen at zero".
@@ -574,11 +574,11 @@ namespace GrabbinPills
                         Function.Call("REMOVE_WEAPON_FROM_CHAR", playerped, (int)Weapon.Thrown_Molotov);
                         Function.Call("REMOVE_WEAPON_FROM_CHAR", playerped, (int)Weapon.Thrown_Grenade);
 
-                        lock (Daddy.EWeapons)
+                        lock (Owner.EWeapons)
                         {
                             // The old weapon is dropped as a new pickup at the player with its
                             // full ammo. It is claimable at once but needs Action released first.
-                            Daddy.EWeapons.Add(new EWeapon(playerped, oldWeapon, playerped, (int)oldWeaponAmmo, 5, playerped.CurrentRoom, true, Daddy));
+                            Owner.EWeapons.Add(new EWeapon(playerped, oldWeapon, playerped, (int)oldWeaponAmmo, 5, playerped.CurrentRoom, true, Owner));
                         }
 
                         Function.Call("GIVE_WEAPON_TO_CHAR", playerped, (int)wpn, ammo, 1);
@@ -651,11 +651,11 @@ namespace GrabbinPills
             Function.Call("REMOVE_WEAPON_FROM_CHAR", playerped, (int)Weapon.SMG_Uzi);
             Function.Call("REMOVE_WEAPON_FROM_CHAR", playerped, (int)Weapon.SMG_MP5);
 
-            lock (Daddy.EWeapons)
+            lock (Owner.EWeapons)
             {
                 // The constructor blocks while it waits for the object to spawn, all inside this
                 // lock.
-                Daddy.EWeapons.Add(new EWeapon(playerped, oldWeapon, playerped, (int)oldWeaponAmmo, 5, playerped.CurrentRoom, true, Daddy));
+                Owner.EWeapons.Add(new EWeapon(playerped, oldWeapon, playerped, (int)oldWeaponAmmo, 5, playerped.CurrentRoom, true, Owner));
             }
 
             Function.Call("GIVE_WEAPON_TO_CHAR", playerped, (int)wpn, ammo, 1);
@@ -724,9 +724,9 @@ namespace GrabbinPills
             Function.Call("REMOVE_WEAPON_FROM_CHAR", playerped, (int)Weapon.SniperRifle_M40A1);
             Function.Call("REMOVE_WEAPON_FROM_CHAR", playerped, (int)Weapon.Heavy_RocketLauncher);
 
-            lock (Daddy.EWeapons)
+            lock (Owner.EWeapons)
             {
-                Daddy.EWeapons.Add(new EWeapon(playerped, oldWeapon, playerped, (int)oldWeaponAmmo, 5, playerped.CurrentRoom, true, Daddy));
+                Owner.EWeapons.Add(new EWeapon(playerped, oldWeapon, playerped, (int)oldWeaponAmmo, 5, playerped.CurrentRoom, true, Owner));
             }
 
             Function.Call("GIVE_WEAPON_TO_CHAR", playerped, (int)wpn, ammo, 1);
