@@ -326,8 +326,7 @@ namespace GrabbinPills
             
             // The weapon in hand is remembered so giving the pickup does not change what the
             // player holds.
-            var tempww = Weapon.Unarmed;
-            tempww = (Weapon)playerped.Weapons.Current;
+            Weapon weaponInHand = playerped.Weapons.Current;
 
             // Top-up applies when the player already has this exact weapon. With SharedAmmo it
             // also applies when the pickup and a carried weapon are both Glock, Uzi or MP5.
@@ -353,7 +352,7 @@ namespace GrabbinPills
                 // pickup, so the top-up below is skipped.
                 if (currenttokeep != wpn && Game.isGameKeyPressed(GameKey.Action) && AcceptInput == true)
                 {
-                    SwapBlue(tempww);
+                    SwapBlue(weaponInHand);
                     return;
                 }
 
@@ -400,7 +399,7 @@ namespace GrabbinPills
                 {
                     if (Game.isGameKeyPressed(GameKey.Action) && AcceptInput == true)
                     {
-                        SwapBlue(tempww);
+                        SwapBlue(weaponInHand);
                     }
                 }
                 else
@@ -413,7 +412,7 @@ namespace GrabbinPills
                     Function.Call("GIVE_WEAPON_TO_CHAR", playerped, (int)wpn, ammo, 1);
                     // Re-selects the weapon that was in hand, since giving a weapon may switch to
                     // it.
-                    Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)tempww, 1);
+                    Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)weaponInHand, 1);
                     Function.Call("SET_AMMO_IN_CLIP", playerped, (int)wpn, ammo);
                     ClipSound();
                     Delete();
@@ -428,8 +427,7 @@ namespace GrabbinPills
         private void Give_Red()
         {
 
-            var tempww = Weapon.Unarmed;
-            tempww = (Weapon)playerped.Weapons.Current;
+            Weapon weaponInHand = playerped.Weapons.Current;
 
             if (Function.Call<bool>("HAS_CHAR_GOT_WEAPON", playerped, (int)wpn) || ((PillController.SharedAmmo && (wpn == Weapon.Shotgun_Baretta || wpn == Weapon.Shotgun_Basic)) && (Function.Call<bool>("HAS_CHAR_GOT_WEAPON", playerped, (int)Weapon.Shotgun_Baretta) || Function.Call<bool>("HAS_CHAR_GOT_WEAPON", playerped, (int)Weapon.Shotgun_Basic)) ))
             {
@@ -446,7 +444,7 @@ namespace GrabbinPills
 
                 if (currenttokeep != wpn && Game.isGameKeyPressed(GameKey.Action) && AcceptInput == true)
                 {
-                    SwapRed(tempww);
+                    SwapRed(weaponInHand);
                     return;
                 }
 
@@ -484,7 +482,7 @@ namespace GrabbinPills
                     {
                         if (Game.isGameKeyPressed(GameKey.Action) && AcceptInput == true)
                         {
-                            SwapRed(tempww);
+                            SwapRed(weaponInHand);
                         }
                     }
                     else
@@ -494,7 +492,7 @@ namespace GrabbinPills
                             ammo = 1;
                         }
                         Function.Call("GIVE_WEAPON_TO_CHAR", playerped, (int)wpn, ammo, 1);
-                        Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)tempww, 1);
+                        Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)weaponInHand, 1);
                         Function.Call("SET_AMMO_IN_CLIP", playerped, (int)wpn, ammo);
                         ClipSound();
                         Delete();
@@ -548,8 +546,7 @@ namespace GrabbinPills
             }
             else
             {
-                var tempww = Weapon.Unarmed;
-                tempww = (Weapon)playerped.Weapons.Current;
+                Weapon weaponInHand = playerped.Weapons.Current;
 
                 if (Function.Call<bool>("HAS_CHAR_GOT_WEAPON", playerped, (int)Weapon.Thrown_Molotov) || Function.Call<bool>("HAS_CHAR_GOT_WEAPON", playerped, (int)Weapon.Thrown_Grenade))
                 {
@@ -582,7 +579,7 @@ namespace GrabbinPills
                         }
 
                         Function.Call("GIVE_WEAPON_TO_CHAR", playerped, (int)wpn, ammo, 1);
-                        Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)tempww, 1);
+                        Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)weaponInHand, 1);
                         Function.Call("SET_AMMO_IN_CLIP", playerped, (int)wpn, ammo);
                         
                         ClipSound();
@@ -594,7 +591,7 @@ namespace GrabbinPills
                 else
                 {
                     Function.Call("GIVE_WEAPON_TO_CHAR", playerped, (int)wpn, ammo, 1);
-                    Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)tempww, 1);
+                    Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)weaponInHand, 1);
                     Function.Call("SET_AMMO_IN_CLIP", playerped, (int)wpn, ammo);
                     ClipSound();
                     this.Delete();
@@ -607,7 +604,7 @@ namespace GrabbinPills
         /// Drops every blue weapon the player holds as one pickup and gives this one instead. The
         /// parameter is the weapon to re-select afterwards.
         /// </summary>
-        private void SwapBlue(Weapon currenttokeep)
+        private void SwapBlue(Weapon weaponInHand)
         {
 
             // A swap always hands over at least one round.
@@ -659,7 +656,7 @@ namespace GrabbinPills
             }
 
             Function.Call("GIVE_WEAPON_TO_CHAR", playerped, (int)wpn, ammo, 1);
-            Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)currenttokeep, 1);
+            Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)weaponInHand, 1);
             Function.Call("SET_AMMO_IN_CLIP", playerped, (int)wpn, ammo);
             ClipSound();
             Delete();
@@ -669,7 +666,7 @@ namespace GrabbinPills
         /// Red counterpart of SwapBlue. The rocket launcher has top priority for the dropped
         /// weapon.
         /// </summary>
-        private void SwapRed(Weapon currenttokeep)
+        private void SwapRed(Weapon weaponInHand)
         {
             if (ammo == 0)
             {
@@ -730,7 +727,7 @@ namespace GrabbinPills
             }
 
             Function.Call("GIVE_WEAPON_TO_CHAR", playerped, (int)wpn, ammo, 1);
-            Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)currenttokeep, 1);
+            Function.Call("SET_CURRENT_CHAR_WEAPON", playerped, (int)weaponInHand, 1);
             Function.Call("SET_AMMO_IN_CLIP", playerped, (int)wpn, ammo);
             ClipSound();
             Delete();

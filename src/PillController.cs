@@ -115,7 +115,7 @@ namespace GrabbinPills
                 Ped character = Game.LocalPlayer.Character;
                 if ((Exists(character) && (!character.isInVehicle()) && character.isAlive && character.Weapons.Current != Weapon.None && character.Weapons.Current != Weapon.Unarmed && EnableDrop))
                 {
-                    DropWeapon((Weapon) character.Weapons.Current, false);
+                    DropWeapon(character.Weapons.Current, false);
                     EnableDrop = false;
                 }
             }
