@@ -356,12 +356,12 @@ namespace GrabbinPills
                     return;
                 }
 
-                Pointer ccurrentpool = new Pointer(typeof(int));
+                Pointer currentpool = new Pointer(typeof(int));
                 Pointer clippool = new Pointer(typeof(int));
                 Pointer maxpool = new Pointer(typeof(int));
                 Pointer maxclip = new Pointer(typeof(int));
 
-                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)currenttokeep, ccurrentpool);
+                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)currenttokeep, currentpool);
                 Function.Call("GET_AMMO_IN_CLIP", playerped, (int)currenttokeep, clippool);
                 Function.Call("GET_MAX_AMMO", playerped, (int)currenttokeep, maxpool);
                 Function.Call("GET_MAX_AMMO_IN_CLIP", playerped, (int)currenttokeep, maxclip);
@@ -369,25 +369,25 @@ namespace GrabbinPills
                 // The ceiling is max ammo minus the empty space in the clip. Example: max 500,
                 // clip size 30 with 10 loaded gives 480. Adding is skipped when the pool is
                 // already at or over it.
-                if (ammo > 0 && (int)ccurrentpool < ((int)maxpool - ((int)maxclip - (int)clippool)) )
+                if (ammo > 0 && (int)currentpool < ((int)maxpool - ((int)maxclip - (int)clippool)) )
                 {
                     // All pickup ammo is added at once and the pickup is emptied. Any overflow is
                     // taken back below.
-                    Function.Call("SET_CHAR_AMMO", playerped, (int)currenttokeep, (int)ccurrentpool + ammo);
+                    Function.Call("SET_CHAR_AMMO", playerped, (int)currenttokeep, (int)currentpool + ammo);
                     ClipSound(); ammo = 0;
                 }
 
                 // Reads again because SET_CHAR_AMMO changed the pool.
-                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)currenttokeep, ccurrentpool);
+                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)currenttokeep, currentpool);
                 Function.Call("GET_AMMO_IN_CLIP", playerped, (int)currenttokeep, clippool);
                 Function.Call("GET_MAX_AMMO", playerped, (int)currenttokeep, maxpool);
                 Function.Call("GET_MAX_AMMO_IN_CLIP", playerped, (int)currenttokeep, maxclip);
 
                 // Excess returns to the pickup. Example: 470 + 25 = 495 against 480 sets ammo to
                 // 15 and the pool to 480, so the pickup stays with 15 rounds.
-                if ((int)ccurrentpool > ((int)maxpool - ((int)maxclip - (int)clippool)))
+                if ((int)currentpool > ((int)maxpool - ((int)maxclip - (int)clippool)))
                 {
-                    ammo = (int)ccurrentpool - ((int)maxpool - ((int)maxclip - (int)clippool));
+                    ammo = (int)currentpool - ((int)maxpool - ((int)maxclip - (int)clippool));
                     Function.Call("SET_CHAR_AMMO", playerped, (int)currenttokeep, (int)maxpool - ((int)maxclip - (int)clippool));
                 }
             }
@@ -448,30 +448,30 @@ namespace GrabbinPills
                     return;
                 }
 
-                Pointer ccurrentpool = new Pointer(typeof(int));
+                Pointer currentpool = new Pointer(typeof(int));
                 Pointer clippool = new Pointer(typeof(int));
                 Pointer maxpool = new Pointer(typeof(int));
                 Pointer maxclip = new Pointer(typeof(int));
 
-                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)currenttokeep, ccurrentpool);
+                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)currenttokeep, currentpool);
                 Function.Call("GET_AMMO_IN_CLIP", playerped, (int)currenttokeep, clippool);
                 Function.Call("GET_MAX_AMMO", playerped, (int)currenttokeep, maxpool);
                 Function.Call("GET_MAX_AMMO_IN_CLIP", playerped, (int)currenttokeep, maxclip);
 
-                if (ammo > 0 && (int)ccurrentpool < ((int)maxpool - ((int)maxclip - (int)clippool)))
+                if (ammo > 0 && (int)currentpool < ((int)maxpool - ((int)maxclip - (int)clippool)))
                 {
-                    Function.Call("SET_CHAR_AMMO", playerped, (int)currenttokeep, (int)ccurrentpool + ammo);
+                    Function.Call("SET_CHAR_AMMO", playerped, (int)currenttokeep, (int)currentpool + ammo);
                     ClipSound(); ammo = 0;
                 }
 
-                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)currenttokeep, ccurrentpool);
+                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)currenttokeep, currentpool);
                 Function.Call("GET_AMMO_IN_CLIP", playerped, (int)currenttokeep, clippool);
                 Function.Call("GET_MAX_AMMO", playerped, (int)currenttokeep, maxpool);
                 Function.Call("GET_MAX_AMMO_IN_CLIP", playerped, (int)currenttokeep, maxclip);
 
-                if ((int)ccurrentpool > ((int)maxpool - ((int)maxclip - (int)clippool)))
+                if ((int)currentpool > ((int)maxpool - ((int)maxclip - (int)clippool)))
                 {
-                    ammo = (int)ccurrentpool - ((int)maxpool - ((int)maxclip - (int)clippool));
+                    ammo = (int)currentpool - ((int)maxpool - ((int)maxclip - (int)clippool));
                     Function.Call("SET_CHAR_AMMO", playerped, (int)currenttokeep, (int)maxpool - ((int)maxclip - (int)clippool));
                 }
             }
@@ -509,30 +509,30 @@ namespace GrabbinPills
 
             if (Function.Call<bool>("HAS_CHAR_GOT_WEAPON", playerped, (int)wpn))
             {
-                Pointer ccurrentpool = new Pointer(typeof(int));
+                Pointer currentpool = new Pointer(typeof(int));
                 Pointer clippool = new Pointer(typeof(int));
                 Pointer maxpool = new Pointer(typeof(int));
                 Pointer maxclip = new Pointer(typeof(int));
 
-                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)wpn, ccurrentpool);
+                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)wpn, currentpool);
                 Function.Call("GET_AMMO_IN_CLIP", playerped, (int)wpn, clippool);
                 Function.Call("GET_MAX_AMMO", playerped, (int)wpn, maxpool);
                 Function.Call("GET_MAX_AMMO_IN_CLIP", playerped, (int)wpn, maxclip);
 
-                if (ammo > 0 && (int)ccurrentpool < ((int)maxpool - ((int)maxclip - (int)clippool)) )
+                if (ammo > 0 && (int)currentpool < ((int)maxpool - ((int)maxclip - (int)clippool)) )
                 {
-                    Function.Call("SET_CHAR_AMMO", playerped, (int)wpn, (int)ccurrentpool + ammo);
+                    Function.Call("SET_CHAR_AMMO", playerped, (int)wpn, (int)currentpool + ammo);
                     ClipSound(); ammo = 0;
                 }
 
-                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)wpn, ccurrentpool);
+                Function.Call("GET_AMMO_IN_CHAR_WEAPON", playerped, (int)wpn, currentpool);
                 Function.Call("GET_AMMO_IN_CLIP", playerped, (int)wpn, clippool);
                 Function.Call("GET_MAX_AMMO", playerped, (int)wpn, maxpool);
                 Function.Call("GET_MAX_AMMO_IN_CLIP", playerped, (int)wpn, maxclip);
 
-                if ((int)ccurrentpool > ((int)maxpool - ((int)maxclip - (int)clippool)))
+                if ((int)currentpool > ((int)maxpool - ((int)maxclip - (int)clippool)))
                 {
-                    ammo = (int)ccurrentpool - ((int)maxpool - ((int)maxclip - (int)clippool));
+                    ammo = (int)currentpool - ((int)maxpool - ((int)maxclip - (int)clippool));
                     Function.Call("SET_CHAR_AMMO", playerped, (int)wpn, (int)maxpool - ((int)maxclip - (int)clippool));
                 }
 
