@@ -310,42 +310,42 @@ namespace GrabbinPills
             {
                 YellowWeapon = Weapon.Thrown_Grenade;
             }
-            foreach (MyPed ped2 in this.ManagedPeds)
+            foreach (MyPed managedPed in this.ManagedPeds)
             {
-                if (Exists(ped2.Character))
+                if (Exists(managedPed.Character))
                 {
                     // Tracked peds fire only when they have a clear line of sight.
-                    Function.Call("SET_CHAR_WILL_ONLY_FIRE_WITH_CLEAR_LOS", ped2.Character, true);
+                    Function.Call("SET_CHAR_WILL_ONLY_FIRE_WITH_CLEAR_LOS", managedPed.Character, true);
                     // The clip count is reset to full only when the ped's current weapon differs
                     // from the one recorded, so a weapon switch starts a fresh magazine.
-                    if (Exists(ped2.Character.Weapons.Current) &&
-                        (ped2.Character.isAlive && ((((ped2.Character.Weapons.Current != Weapon.None)
-                                                      && (ped2.Character.Weapons.Current != Weapon.Unarmed)) &&
-                                                     (ped2.Character.Weapons.Current != ped2.weapon)))))
+                    if (Exists(managedPed.Character.Weapons.Current) &&
+                        (managedPed.Character.isAlive && ((((managedPed.Character.Weapons.Current != Weapon.None)
+                                                      && (managedPed.Character.Weapons.Current != Weapon.Unarmed)) &&
+                                                     (managedPed.Character.Weapons.Current != managedPed.weapon)))))
                     {
-                        ped2.MaxAmmoInClip = ped2.Character.Weapons.Current.MaxAmmoInClip;
-                        ped2.AmmoInClip = ped2.Character.Weapons.Current.MaxAmmoInClip;
-                        ped2.weapon = ped2.Character.Weapons.Current.Type;
+                        managedPed.MaxAmmoInClip = managedPed.Character.Weapons.Current.MaxAmmoInClip;
+                        managedPed.AmmoInClip = managedPed.Character.Weapons.Current.MaxAmmoInClip;
+                        managedPed.weapon = managedPed.Character.Weapons.Current.Type;
                     }
-                    if (ped2.Character.isShooting)
+                    if (managedPed.Character.isShooting)
                     {
                         // This is a simulated magazine count, lowered once for each tick the ped
                         // is shooting. When it reaches 1, it refills to the full clip size. The
                         // value is what the weapon pickup receives as its ammo when the ped dies.
-                        if (ped2.AmmoInClip > 1)
+                        if (managedPed.AmmoInClip > 1)
                         {
-                            ped2.AmmoInClip--;
+                            managedPed.AmmoInClip--;
                         }
                         else
                         {
-                            ped2.AmmoInClip = ped2.MaxAmmoInClip;
+                            managedPed.AmmoInClip = managedPed.MaxAmmoInClip;
                         }
                     }
                     // Only peds that die on foot leave a weapon, and every dead ped is queued for
                     // removal from tracking, whether or not it had a weapon.
-                    if (!ped2.Character.isAlive && !Exists(ped2.Character.CurrentVehicle))
+                    if (!managedPed.Character.isAlive && !Exists(managedPed.Character.CurrentVehicle))
                     {
-                        if (ped2.weapon != Weapon.None)
+                        if (managedPed.weapon != Weapon.None)
                         {
                             lock (this.EWeapons)
                             {
@@ -366,28 +366,28 @@ namespace GrabbinPills
                                         this.EWeapons.RemoveAt(0);
                                     }
                                 }
-                                this.EWeapons.Add(new EWeapon(ped2.Character, ped2.weapon, base.Player.Character,
-                                    ped2.AmmoInClip, 5, ped2.Character.CurrentRoom, true, this));
+                                this.EWeapons.Add(new EWeapon(managedPed.Character, managedPed.weapon, base.Player.Character,
+                                    managedPed.AmmoInClip, 5, managedPed.Character.CurrentRoom, true, this));
                                 this.WeaponCounter++;
                             }
                         }
                         // Peds are queued instead of being removed here, because removing from
                         // ManagedPeds while enumerating it would throw InvalidOperationException.
-                        this.DeletePeds.Add(ped2);
+                        this.DeletePeds.Add(managedPed);
                     }
                 }
                 else
                 {
                     // A ped that has left the world, on foot or in a vehicle, is untracked too.
-                    this.DeletePeds.Add(ped2);
+                    this.DeletePeds.Add(managedPed);
                 }
             }
             // Removal runs only after the enumeration above has finished.
-            foreach (MyPed ped3 in this.DeletePeds)
+            foreach (MyPed removedPed in this.DeletePeds)
             {
-                if ((ped3 != null) && this.ManagedPeds.Contains(ped3))
+                if ((removedPed != null) && this.ManagedPeds.Contains(removedPed))
                 {
-                    this.ManagedPeds.Remove(ped3);
+                    this.ManagedPeds.Remove(removedPed);
                 }
             }
             this.DeletePeds.Clear();
@@ -512,7 +512,7 @@ namespace GrabbinPills
         /// </summary>
         public void AdrenalineRush()
         {
-            Function.Call("SET_CHAR_ALL_ANIMS_SPEED", Game.LocalPlayer.Character, (float) (1f*high));
+            Function.Call("SET_CHAR_ALL_ANIMS_SPEED", Game.LocalPlayer.Character, (float) high);
             Function.Call("SET_TIME_SCALE", (float) (1f / high));
             if (high > 1.1)
             {
@@ -579,9 +579,9 @@ namespace GrabbinPills
         {
             if (Function.Call<bool>("IS_CHAR_PLAYING_ANIM", Game.LocalPlayer.Character, "gun@deagle", "fire"))
             {
-                Pointer pointer = new Pointer(typeof (float));
-                Function.Call("GET_CHAR_ANIM_CURRENT_TIME", Game.LocalPlayer.Character, "gun@deagle", "fire", pointer);
-                if (((float) pointer > 0.8f) && ((float) pointer < 0.92f))
+                Pointer animTime = new Pointer(typeof (float));
+                Function.Call("GET_CHAR_ANIM_CURRENT_TIME", Game.LocalPlayer.Character, "gun@deagle", "fire", animTime);
+                if (((float) animTime > 0.8f) && ((float) animTime < 0.92f))
                 {
                     Function.Call("SET_CHAR_ANIM_CURRENT_TIME", Game.LocalPlayer.Character, "gun@deagle", "fire", 0.93f);
                     this.DryFireSound();
@@ -589,9 +589,9 @@ namespace GrabbinPills
             }
             if (Function.Call<bool>("IS_CHAR_PLAYING_ANIM", Game.LocalPlayer.Character, "gun@deagle", "fire_crouch"))
             {
-                Pointer pointer2 = new Pointer(typeof (float));
-                Function.Call("GET_CHAR_ANIM_CURRENT_TIME", Game.LocalPlayer.Character, "gun@deagle", "fire_crouch", pointer2);
-                if (((float) pointer2 > 0.8f) && ((float) pointer2 < 0.92f))
+                Pointer animTime = new Pointer(typeof (float));
+                Function.Call("GET_CHAR_ANIM_CURRENT_TIME", Game.LocalPlayer.Character, "gun@deagle", "fire_crouch", animTime);
+                if (((float) animTime > 0.8f) && ((float) animTime < 0.92f))
                 {
                     Function.Call("SET_CHAR_ANIM_CURRENT_TIME", Game.LocalPlayer.Character, "gun@deagle", "fire_crouch",
                         0.93f);
@@ -600,10 +600,10 @@ namespace GrabbinPills
             }
             if (Function.Call<bool>("IS_CHAR_PLAYING_ANIM", Game.LocalPlayer.Character, "cover_l_high_corner", "pistol_blindfire"))
             {
-                Pointer pointer3 = new Pointer(typeof (float));
+                Pointer animTime = new Pointer(typeof (float));
                 Function.Call("GET_CHAR_ANIM_CURRENT_TIME", Game.LocalPlayer.Character, "cover_l_high_corner",
-                    "pistol_blindfire", pointer3);
-                if (((float) pointer3 > 0.1f) && ((float) pointer3 < 0.78f))
+                    "pistol_blindfire", animTime);
+                if (((float) animTime > 0.1f) && ((float) animTime < 0.78f))
                 {
                     Function.Call("SET_CHAR_ANIM_CURRENT_TIME", Game.LocalPlayer.Character, "cover_l_high_corner",
                         "pistol_blindfire", 0.78f);
@@ -612,10 +612,10 @@ namespace GrabbinPills
             }
             if (Function.Call<bool>("IS_CHAR_PLAYING_ANIM", Game.LocalPlayer.Character, "cover_r_high_corner", "pistol_blindfire"))
             {
-                Pointer pointer4 = new Pointer(typeof (float));
+                Pointer animTime = new Pointer(typeof (float));
                 Function.Call("GET_CHAR_ANIM_CURRENT_TIME", Game.LocalPlayer.Character, "cover_r_high_corner",
-                    "pistol_blindfire", pointer4);
-                if (((float) pointer4 > 0.1f) && ((float) pointer4 < 0.78f))
+                    "pistol_blindfire", animTime);
+                if (((float) animTime > 0.1f) && ((float) animTime < 0.78f))
                 {
                     Function.Call("SET_CHAR_ANIM_CURRENT_TIME", Game.LocalPlayer.Character, "cover_r_high_corner",
                         "pistol_blindfire", 0.78f);
