@@ -19,7 +19,7 @@ namespace GrabbinPills
         private string fakemodel = "AMB_BRICK";
         private GTA.Object obj;
         private long creationTime;
-        private GTA.Object obj2;
+        private GTA.Object carrier;
         private Room room;
         private Light light;
 
@@ -67,9 +67,9 @@ namespace GrabbinPills
             while (true)
             {
                 int timeOut = 0;
-                obj2 = World.CreateObject(new Model(this.fakemodel), Vector3.Add(dped.Position, new Vector3(0, 0, 1)));
+                carrier = World.CreateObject(new Model(this.fakemodel), Vector3.Add(dped.Position, new Vector3(0, 0, 1)));
 
-                while (!Game.Exists(obj2))
+                while (!Game.Exists(carrier))
                 {
                     if (timeOut > 30)
                         break;
@@ -85,7 +85,7 @@ namespace GrabbinPills
             // Both objects stay hidden until Step 3, so the pickup never shows while it is being
             // attached.
             obj.Visible = false;
-            obj2.Visible = false;
+            carrier.Visible = false;
 
             // Step 1 is set only after both objects exist, so the timer never advances on missing
             // objects.
@@ -99,7 +99,7 @@ namespace GrabbinPills
 
         void timer_Tick(object sender, EventArgs e)
         {
-            if (Game.Exists(obj) && Game.Exists(obj2))
+            if (Game.Exists(obj) && Game.Exists(carrier))
             {
                 // Make pill glow and give stuff to player
                 if (Step == 4)
@@ -132,7 +132,7 @@ namespace GrabbinPills
 
                     // Detaching the carrier lets the now visible pickup fall and collide on its
                     // own.
-                    Function.Call("DETACH_OBJECT", obj2, 1);
+                    Function.Call("DETACH_OBJECT", carrier, 1);
                     obj.Collision = true;
 
                     if (PillController.EnableGlow)
@@ -154,7 +154,7 @@ namespace GrabbinPills
                     {
                         // The carrier is only attached to the ped while the ped exists. Otherwise
                         // this retries on the next tick.
-                        Function.Call("ATTACH_OBJECT_TO_PED", obj2, dped, AttachBone, 0, 0, 0, 0, 0, 0, 0);
+                        Function.Call("ATTACH_OBJECT_TO_PED", carrier, dped, AttachBone, 0, 0, 0, 0, 0, 0, 0);
                         Step = 3;
                     }
                 }
@@ -162,15 +162,15 @@ namespace GrabbinPills
                 // Fake model go to ped
                 if (Step == 1)
                 {
-                    if (Game.Exists(obj) && Game.Exists(obj2))
+                    if (Game.Exists(obj) && Game.Exists(carrier))
                     {
                         obj.CurrentRoom = room;
 
                         // The pickup is attached to the carrier, so it follows the carrier to the
                         // ped.
-                        Function.Call("ATTACH_OBJECT_TO_OBJECT", obj, obj2, 1, -0.02f, 0f, 0, 0, 0, 0);
-                        Function.Call("FREEZE_OBJECT_POSITION", obj2, false);
-                        Function.Call("SET_OBJECT_COLLISION", obj2, true);
+                        Function.Call("ATTACH_OBJECT_TO_OBJECT", obj, carrier, 1, -0.02f, 0f, 0, 0, 0, 0);
+                        Function.Call("FREEZE_OBJECT_POSITION", carrier, false);
+                        Function.Call("SET_OBJECT_COLLISION", carrier, true);
 
                         light = new Light(Color.Silver, 1f, 20f);
 
@@ -201,10 +201,10 @@ namespace GrabbinPills
 
             light.Disable();
 
-            if (Game.Exists(obj2))
+            if (Game.Exists(carrier))
             {
-                obj2.Detach();
-                obj2.Delete();
+                carrier.Detach();
+                carrier.Delete();
             }
             timer.Stop();
         }
